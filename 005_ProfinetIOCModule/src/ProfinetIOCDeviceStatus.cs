@@ -1,0 +1,8 @@
+namespace ProfinetIOCModule
+{
+    public enum ProfinetIOCDeviceStatus
+    {
+        CONNECTED,
+        DISCONNECTED
+    }
+}

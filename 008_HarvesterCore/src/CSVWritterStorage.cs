@@ -1,0 +1,43 @@
+namespace HarvesterCore
+{
+    using System.IO;
+
+    public class CSVWritterStorage : SingleStorage 
+    {
+        private StreamWriter file;
+        private string delim;
+
+        public CSVWritterStorage(string name, int id, int inputs, int primarySourceInput, string filename, string delim) 
+        : base(name, id, primarySourceInput) 
+        {
+            this.file = new StreamWriter(Path.Combine(filename));
+            this.delim = delim;
+
+            for(int i = 0; i < inputs; i++) 
+            {
+                CreateInput(string.Format("in-{0}", i));
+            }
+        }
+
+        protected override void OnNewData(SinkModule module) 
+        {
+            string s = string.Empty;
+            foreach (var input in InputModules.Values) 
+            {
+                var frame = input.GetData();
+                var obj = (dynamic) frame.Value;
+                object[] data = obj;
+ 
+                if (s == string.Empty)
+                {
+                    s = frame.Timestamp + delim;
+                }
+
+                var value = string.Join(delim as string, data);
+                s = string.Join(delim as string, new object[] { s, value });
+            }
+            this.file.WriteLine(s);
+            this.file.Flush();
+        }
+    }
+}
