@@ -25,7 +25,6 @@ namespace AzureModule
 		{
 			this.properties = prop;
 			incomingMessages = new Queue<StorageRecord>();
-			Setup();
 		}
 		
 		public override void RegisterStorage(Storage stg)
@@ -33,7 +32,7 @@ namespace AzureModule
 			stg.RegisterOutputReadyCbk(OnData);
 		}
 
-		protected bool Setup()
+		public bool Init()
 		{
 			// Retrieve the key if the device doesn't already have one
 			string key = null;
@@ -74,7 +73,6 @@ namespace AzureModule
 		public override void Terminate()
 		{
 			threadCommitEnabled = false;
-			commitThread.Abort();
 		}
 
 		public override void TerminateGracefully()

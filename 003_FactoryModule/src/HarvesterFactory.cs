@@ -5,7 +5,6 @@ using RobotDiagnosticsModule;
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using TestingModules;
 using System.Runtime.InteropServices;
 
 namespace FactoryModule
@@ -35,7 +34,7 @@ namespace FactoryModule
 			RegisterRobot("r2", png, inputOffset: 14);
 		}
 
-		private List<ProfinetIOCInputPair> GenerateRobotInputPairs(string name, uint addressStart)
+		public static List<ProfinetIOCInputPair> GenerateRobotInputPairs(string name, uint addressStart)
 		{
 			var ret = new List<ProfinetIOCInputPair>();
 			int dataCount = 6;
@@ -130,7 +129,7 @@ namespace FactoryModule
 			azureConnector.Run(true);
 		}
 
-		private DataSink RegisterRobotCommon(string name, ProfinetIOCDataGenerator pngen, int inputOffset)
+		public static DataSource RegisterRobotCommon(string name, ProfinetIOCDataGenerator pngen, int inputOffset)
 		{
 			int fullDataLength = 12;
 
@@ -139,7 +138,7 @@ namespace FactoryModule
 			var int8Conv = new ProfinetIOCIntegerConversionProcessor<byte>(name + "-pn-to-int8", 3, 2);
 			var int32Conv = new ProfinetIOCIntegerConversionProcessor<int>(name + "-pn-to-int32", 4, fullDataLength);
 			var unchangedFilter = new RobotChangedDataProcessor(name + "-filter-unchanged", 6, lenWithoutDeg, 2 * 13);
-			var int2double = new IntToDouble(name + "-int-to-double", 7, fullDataLength, scale: 0.001);
+			var int2double = new IntToDouble(name + "-int-to-double", 7, fullDataLength, scaling: 0.001);
 			var operationAggregator = new RobotOperationAggregator(name + "-op-aggregator", 8, lenWithoutDeg - 1);
 			var statisticalMoments = new StatisticalMomentsCalculator(name + "-statistical-moments", 9);
 
@@ -176,6 +175,7 @@ namespace FactoryModule
 			#endregion
 
 			RegisterRobotGather(name, printer);
+			RegisterRobotReduced(name, printer);
 
 		}
 

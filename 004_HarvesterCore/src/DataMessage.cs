@@ -15,7 +15,7 @@ namespace HarvesterCore
     /// </summary>
     public class DataMessage : IFormattable
     {
-        public object Value { get; }
+        public dynamic Value { get; }
         public DataHandlerInfo Origin { get; }
         public Type Type { get; }
         public DateTime Timestamp { get; }

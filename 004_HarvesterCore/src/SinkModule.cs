@@ -21,7 +21,7 @@ namespace HarvesterCore
 
         public DataHandlerInfo Info { get; }
 
-        public SinkModule(string name, DataSink parent, int moduleNumber)
+        public SinkModule(string name, DataSink parent, int moduleNumber = 0)
         {
             Info = new DataHandlerInfo(name, moduleNumber, parent, this);
             incomingMessages = new ConcurrentQueue<DataMessage>();

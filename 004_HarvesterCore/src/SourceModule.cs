@@ -16,7 +16,7 @@ namespace HarvesterCore
         /// </summary>
         private List<SinkModule> Successors { get; }
 
-        public SourceModule(string name, DataSource parent, int moduleNumber)
+        public SourceModule(string name, DataSource parent, int moduleNumber = 0)
         {
             Info = new DataHandlerInfo(name, moduleNumber, parent, this);
             Successors = new List<SinkModule>();

@@ -77,7 +77,7 @@ namespace ProfinetIOCModule
 
             foreach (ProfinetIOCInputPair pair in ioPairs)
             {
-                int outputModuleId = addOutput(pair.OutputModuleName, module => module.Broadcast());
+                int outputModuleId = addOutput(pair.OutputModuleName);
                 inputPairs.Add(pair, SourceModules[outputModuleId]);
             }
 
@@ -129,16 +129,16 @@ namespace ProfinetIOCModule
                     byte[] buff = new byte[inputPair.DataLength];
                     ProfinetIOCStatus status = pnw_read(handle, inputPair.AddresToRead, buff, inputPair.DataLength, &len);
                     
-                    if (config.BigEndian ^ BitConverter.IsLittleEndian)
+                    if (config.BigEndian == BitConverter.IsLittleEndian)
                         Array.Reverse(buff);
                     
                     if (status != ProfinetIOCStatus.OK)
                     {
-                        sourceModule.WriteData(DataMessage.GetInvalidMessage(Info, DateTime.Now));
+                        sourceModule.WriteData(DataMessage.GetInvalidMessage(sourceModule.Info, DateTime.Now));
                     }
                     else
                     {
-                        var message = new DataMessage(buff, Info, DateTime.Now);
+                        var message = new DataMessage(buff, sourceModule.Info, DateTime.Now);
                         sourceModule.WriteData(message);
                     }
                 }

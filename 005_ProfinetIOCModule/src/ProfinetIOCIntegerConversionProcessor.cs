@@ -3,17 +3,13 @@ using HarvesterCore;
 
 namespace ProfinetIOCModule
 {
-    public class ProfinetIOCIntegerConversionProcessor<T> : DataProcessor
+    public class ProfinetIOCIntegerConversionProcessor<T> : ParallelDataProcessor
     {
-        public ProfinetIOCIntegerConversionProcessor(string name, int id) : base(name, id)
-        {
-            RegisterInputModule(new SinkModule("conversion in", this, 1));
-            RegisterOutputModule(new SourceModule("conversion out", this, 1));
-        }
+        public ProfinetIOCIntegerConversionProcessor(string name, int id, int numProc) : base(name, id, numProc) { }
 
-        protected override void ProcessData()
+        protected override void ProcessData(SinkModule module)
         {
-            DataMessage message = GetDataFromInput(1);
+            DataMessage message = module.GetData();
             if (!message.Valid)
                 return;
 
@@ -36,7 +32,7 @@ namespace ProfinetIOCModule
             else
                 throw new ProfinetUnknownDataTypeException("Unknown format to convert to");
 
-            int outputModId = 1;
+            int outputModId = module.Info.Number;
             WriteDataToOutput(outputModId, new DataMessage((T)convertedValue, message.Origin, DateTime.Now));
         }
     }
