@@ -12,7 +12,8 @@ namespace RobotDiagnosticsModule
         {
             this.tag = tag;
             RegisterInputModule(new SinkModule("in", this));
-            RegisterOutputModule(new SourceModule("out-data", this));
+            RegisterOutputModule(new SourceModule("out-tag", this));
+            RegisterOutputModule(new SourceModule("out-data", this, 1));
         }
 
         protected override void ProcessData(SinkModule module)
@@ -20,7 +21,8 @@ namespace RobotDiagnosticsModule
             DataMessage data = module.GetData();
             DataMessage taggedData = new DataMessage(data.Value, data);
             taggedData.Properties.Add("tag", tag);
-            WriteDataToOutput(0, taggedData);
+            WriteDataToOutput(0, new DataMessage(tag, data));
+            WriteDataToOutput(1, taggedData);
         }
     }
 }

@@ -1,6 +1,8 @@
 namespace HarvesterCore
 {
+    using System.Collections;
     using System.IO;
+    using System.Linq;
 
     public class CSVWritterStorage : SingleStorage 
     {
@@ -21,23 +23,29 @@ namespace HarvesterCore
 
         protected override void OnNewData(SinkModule module) 
         {
-            string s = string.Empty;
-            foreach (var input in InputModules.Values) 
+            // A row takes one frame from every input, so it waits until each input holds one.
+            lock (file)
             {
-                var frame = input.GetData();
-                var obj = (dynamic) frame.Value;
-                object[] data = obj;
- 
-                if (s == string.Empty)
-                {
-                    s = frame.Timestamp + delim;
-                }
+                if (!InputModules.Values.All(input => input.HasData())) return;
 
-                var value = string.Join(delim as string, data);
-                s = string.Join(delim as string, new object[] { s, value });
+                string s = string.Empty;
+                foreach (var input in InputModules.Values) 
+                {
+                    var frame = input.GetData();
+                    var obj = (object) frame.Value;
+                    var data = obj is IEnumerable values && !(obj is string) ? values.Cast<object>() : new[] { obj };
+ 
+                    if (s == string.Empty)
+                    {
+                        s = frame.Timestamp.ToString();
+                    }
+
+                    var value = string.Join(delim as string, data);
+                    s = string.Join(delim as string, new object[] { s, value });
+                }
+                this.file.WriteLine(s);
+                this.file.Flush();
             }
-            this.file.WriteLine(s);
-            this.file.Flush();
         }
     }
 }

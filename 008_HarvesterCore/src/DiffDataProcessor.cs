@@ -19,7 +19,7 @@ namespace HarvesterCore
 
             int data = source1 - source2;
 
-            WriteDataToOutput(1, new DataMessage(data, frame1));
+            WriteDataToOutput(0, new DataMessage(data, frame1));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace HarvesterCore
 {
@@ -19,25 +20,19 @@ namespace HarvesterCore
 
         protected override void ProcessData(SinkModule module) 
         {
+            // The window is the oldest `window` buffered values; until that many arrive, nothing is emitted.
+            var buffered = GetInputEnumerator<TIn>(0).Take(window).ToList();
+            if (buffered.Count < window)
+                return;
+
             TOut avg = (dynamic)0;
-
-            DataMessage first = null;
-            DataMessage last = null;
-
-            int size = 0;
-            foreach (var t in GetInputEnumerator<TIn>(0)) 
+            foreach (var t in buffered) 
             {
                 avg += t.Value;
-                size += 1;
-                
-                if (size == 1) 
-                    first = t;
-                else if (size >= window) 
-                {
-                    last = t;
-                    break;
-                }
             }
+
+            DataMessage first = buffered[0];
+            DataMessage last = buffered[window - 1];
 
             avg = (dynamic)avg / window;
 
@@ -57,7 +52,7 @@ namespace HarvesterCore
             }
 
             GetDataFromInput(0);
-            var newframe = new DataMessage(avg, first);
+            var newframe = new DataMessage(avg, first.Origin, timestamp);
 
             WriteDataToOutput(0, newframe);
         }
