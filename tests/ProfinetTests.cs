@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using FactoryModule;
 using HarvesterCore;
 using ProfinetIOCModule;
@@ -86,7 +87,7 @@ namespace Tests
                     source.Send(0, (byte) 9);
                     source.Send(1, counters[i]);
                     source.Send(2, i);
-                    sink.Empty(0, 100);
+                    Thread.Sleep(100);
                 }
 
                 Assert.Equal(new[] { 0, 2, 3, 5 }, Enumerable.Range(0, 4).Select(_ => (int) sink.Take(1).Value));
@@ -114,7 +115,7 @@ namespace Tests
                 source.Send(0, (byte) op);
                 source.Send(1, value);
                 source.Send(2, -value);
-                sink.Empty(0, 100);
+                Thread.Sleep(100);
             }
 
             var operation = (RobotOperation<double>) sink.Take(0).Value;
@@ -166,7 +167,7 @@ namespace Tests
             }
             File.WriteAllBytes("process_image.tmp", frame);
             File.Move("process_image.tmp", "process_image.bin", true);
-            System.Threading.Thread.Sleep(150);
+            Thread.Sleep(150);
         }
 
         [Fact]

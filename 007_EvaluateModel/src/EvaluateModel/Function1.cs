@@ -15,7 +15,7 @@ namespace EvaluateModel
             log.LogInformation("C# Event Hub trigger function processed a message: " + message);
             var data = GetValuesAsString(message);
             log.LogInformation("Got data: " + data);
-            var ret = QueryModel(data, "http://203.0.113.10:80/score");
+            var ret = QueryModel(data, Environment.GetEnvironmentVariable("MODEL_WEBAPI_URL"));
             log.LogInformation("Got response: " + ret);
         }
 
