@@ -18,7 +18,7 @@ namespace Tests
         {
             DevName = device,
             IotDeviceKey = key,
-            IotHubConn = $"HostName=test-hub;DeviceId={device};SharedAccessKey=c2VjcmV0",
+            IotHubConn = "HostName=test-hub;SharedAccessKeyName=iothubowner;SharedAccessKey=c2VjcmV0",
             MinBatchSize = 1,
             Period = TimeSpan.FromMilliseconds(50),
             Timeout = TimeSpan.FromSeconds(1)
@@ -99,9 +99,56 @@ namespace Tests
             Assert.True(new AzureConnector(properties).Init());
         }
 
+        // A storage whose records several callbacks take at once, as storage callbacks run on
+        // thread-pool tasks.
+        private class SharedRecords : Storage
+        {
+            private int left;
+
+            public SharedRecords(int records) : base("shared", 950)
+            {
+                left = records;
+            }
+
+            public void Notify() => OnDataReady();
+            protected override void OnNewData(SinkModule module) { }
+            public override bool OutputDataReady() => Interlocked.Decrement(ref left) >= 0;
+            public override StorageRecord GetOutput() =>
+                new StorageRecord(DateTime.UtcNow, Info, new object[] { 1 }, new[] { "n" }, new System.Collections.Generic.Dictionary<string, string>());
+        }
+
+        [Fact]
+        public void ConnectorSendsEveryRecordOfConcurrentCallbacks()
+        {
+            var device = "device-" + Guid.NewGuid();
+            var connector = new AzureConnector(Properties(device, "a2V5"));
+            var storage = new SharedRecords(50000);
+            connector.RegisterStorage(storage);
+            Assert.True(connector.Init());
+            connector.Run(false);
+
+            var callbacks = Enumerable.Range(0, 8).Select(_ => new Thread(storage.Notify)).ToList();
+            callbacks.ForEach(t => t.Start());
+            callbacks.ForEach(t => t.Join());
+
+            var sent = 0;
+            for (var i = 0; i < 100 && sent < 50000; i++)
+            {
+                Thread.Sleep(100);
+                using (var reader = new StreamReader(new FileStream(DeviceClient.EventsFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    sent = reader.ReadToEnd().Split('\n').Count(e => e.Contains($"\"deviceId\":\"{device}\""));
+            }
+            connector.TerminateGracefully();
+            Assert.Equal(50000, sent);
+        }
+
         [Fact]
         public void ConnectorShutsDownPlainlyAndGracefully()
         {
+            var never = new AzureConnector(Properties("never", "a2V5"));
+            never.Terminate();
+            never.TerminateGracefully();
+
             var plain = new AzureConnector(Properties("plain", "a2V5"));
             Assert.True(plain.Init());
             plain.Run(false);

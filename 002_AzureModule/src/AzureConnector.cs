@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using HarvesterCore;
 using Microsoft.Azure.Devices.Client;
@@ -18,13 +20,13 @@ namespace AzureModule
 		private bool initialized;
 		private DeviceClient device;
 		private AzureSetupProperties properties;
-		private Queue<StorageRecord> incomingMessages;
+		private ConcurrentQueue<StorageRecord> incomingMessages;
 		
 
 		public AzureConnector(AzureSetupProperties prop)
 		{
 			this.properties = prop;
-			incomingMessages = new Queue<StorageRecord>();
+			incomingMessages = new ConcurrentQueue<StorageRecord>();
 		}
 		
 		public override void RegisterStorage(Storage stg)
@@ -53,7 +55,9 @@ namespace AzureModule
 				key = lister.Key;
 			}
 			
-			device = DeviceClient.CreateFromConnectionString(properties.IotHubConn, Microsoft.Azure.Devices.Client.TransportType.Mqtt);
+			// The device connects under its own name and key, on the hub that the hub connection string names
+			string hostName = properties.IotHubConn.Split(';').First(part => part.StartsWith("HostName=")).Substring("HostName=".Length);
+			device = DeviceClient.CreateFromConnectionString($"HostName={hostName};DeviceId={properties.DevName};SharedAccessKey={key}", Microsoft.Azure.Devices.Client.TransportType.Mqtt);
 			device.ProductInfo = PRODUCT_ID;
 
 			commitThread = new Thread(CommitLoop);
@@ -78,7 +82,10 @@ namespace AzureModule
 		public override void TerminateGracefully()
 		{
 			threadCommitEnabled = false;
-			commitThread.Join();
+			if(commitThread != null && commitThread.IsAlive)
+			{
+				commitThread.Join();
+			}
 		}
 
 		private void CommitLoop()
@@ -107,7 +114,7 @@ namespace AzureModule
 			while(incomingMessages.Count > 0)
 			{
 				// Get the message from the queue
-				StorageRecord record = incomingMessages.Dequeue();
+				incomingMessages.TryDequeue(out StorageRecord record);
 				
 				// Create the message object
 				Dictionary<string, object> body = new Dictionary<string, object>();
@@ -121,7 +128,7 @@ namespace AzureModule
 				outMessage.Add("timestamp", record.Timestamp);
 				outMessage.Add("origin", record.Origin.Name);
 				outMessage.Add("body", body);
-				Message azureMessage = new Message(System.Text.Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(outMessage)));
+				Message azureMessage = new Message(System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(outMessage)));
 				
 				// Add Azure-specific perks
 				azureMessage.Properties.Add("harvester", properties.DevName);

@@ -15,7 +15,7 @@ namespace AzureModule
 
 		public bool Retreive()
 		{
-			var registry = RegistryManager.CreateFromConnectionString(properties.IotHubConn);
+			using var registry = RegistryManager.CreateFromConnectionString(properties.IotHubConn);
 			Task<Device> deviceTask;
 			try
 			{

@@ -42,7 +42,7 @@ namespace Microsoft.Azure.Devices
         }
     }
 
-    public class RegistryManager
+    public class RegistryManager : IDisposable
     {
         private static readonly Dictionary<string, Dictionary<string, Device>> hubs =
             new Dictionary<string, Dictionary<string, Device>>();
@@ -91,6 +91,11 @@ namespace Microsoft.Azure.Devices
                     return device;
                 }
             });
+        }
+
+        // The registry holds no connection to close.
+        public void Dispose()
+        {
         }
 
         public Task<Device> GetDeviceAsync(string deviceId)
