@@ -87,6 +87,8 @@ namespace Tests
             storage.CreateInput("b");
             storage.CreateOutput(typeof(int), "first");
             storage.CreateOutput(typeof(string), "second");
+            // An output past the group's inputs takes no part in its records.
+            storage.CreateOutput(typeof(int), "unused");
             storage.CreateInputGroup(new[] { 0, 1 }, 0, 1);
             var records = new System.Collections.Concurrent.BlockingCollection<StorageRecord>();
             storage.RegisterOutputReadyCbk(s => { while (s.OutputDataReady()) records.Add(s.GetOutput()); });

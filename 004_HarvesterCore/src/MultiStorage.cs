@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace HarvesterCore
@@ -116,9 +117,9 @@ namespace HarvesterCore
 
             var names = new string[inputs.Length];
             var cnt = 0;
-            // Names come from every created output in dictionary order, paired by position with
-            // the group's inputs.
-            foreach (var d in DatabaseInputModules.Values)
+            // Names come from the created outputs in dictionary order, paired by position with the
+            // group's inputs; outputs past the group's last input are not named.
+            foreach (var d in DatabaseInputModules.Values.Take(inputs.Length))
             {
                 names[cnt] = d.Name;
                 cnt++;

@@ -69,7 +69,7 @@ namespace HarvesterCore
 
             foreach (KeyValuePair<string, object> kvp in Items)
             {
-                output += $"{kvp.GetType()}({kvp}) ";
+                output += $"{kvp.Value?.GetType()}({kvp}) ";
             }
 
             return output;
