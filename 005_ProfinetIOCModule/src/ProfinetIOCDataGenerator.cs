@@ -58,21 +58,23 @@ namespace ProfinetIOCModule
                 {
                     throw new ProfinetException("PN initialization returned " + initStatus);
                 }
-
-                ++numInstanceInitialized;
             }
+            ++numInstanceInitialized;
 
             ProfinetIOCStatus status;
 
             fixed (uint* ptr = &handle)
             {
-                status = pnw_open(ptr, config.AdapterMacAddr, this.config.HwConfigPath.ToCharArray());
+                status = pnw_open(ptr, config.AdapterMacAddr, (this.config.HwConfigPath + '\0').ToCharArray());
             }
-            instances.Add(handle, this);
 
             if (status != ProfinetIOCStatus.OK)
             {
                 throw new ProfinetException("PN open returned " + status);
+            }
+            lock (instances)
+            {
+                instances.Add(handle, this);
             }
 
             foreach (ProfinetIOCInputPair pair in ioPairs)
@@ -82,18 +84,22 @@ namespace ProfinetIOCModule
             }
 
             Thread.Sleep(5000);
-            samplerThread = new Thread(GatherData);
+            samplerThread = new Thread(GatherData) { IsBackground = true };
             samplerThread.Start();
         }
 
         ~ProfinetIOCDataGenerator()
         {
             ProfinetIOCStatus status = pnw_close(handle);
+            // A finalizer must not throw, so a failed close or deinit is reported instead.
             if (status != ProfinetIOCStatus.OK)
             {
-                throw new ProfinetException("PN close returned " + status);
+                Console.Error.WriteLine("PN close returned " + status);
             }
-            instances.Remove(handle);
+            lock (instances)
+            {
+                instances.Remove(handle);
+            }
 
             --numInstanceInitialized;
             if (numInstanceInitialized == 0)
@@ -101,14 +107,19 @@ namespace ProfinetIOCModule
                 status = pnw_deinit();
                 if (status != ProfinetIOCStatus.OK)
                 {
-                    throw new ProfinetException("PN" + status);
+                    Console.Error.WriteLine("PN" + status);
                 }
             }
         }
 
         private static void StaticAlarmCallback(ProfinetIOCAlarm alarm)
         {
-            instances[alarm.Handle].alarmCallback(alarm);
+            ProfinetIOCDataGenerator instance;
+            lock (instances)
+            {
+                instances.TryGetValue(alarm.Handle, out instance);
+            }
+            instance?.alarmCallback(alarm);
         }
 
         private void alarmCallback(ProfinetIOCAlarm alarm)

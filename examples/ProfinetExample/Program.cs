@@ -60,7 +60,6 @@ namespace ProfinetExample
             }
 
             Thread.Sleep(500);
-            Environment.Exit(0);
         }
 
         private static void WriteFrame(byte cycle, byte eop, int[] values)

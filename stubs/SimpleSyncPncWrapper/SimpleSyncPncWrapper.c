@@ -28,7 +28,7 @@ int pnw_deinit(void)
     return PNW_OK;
 }
 
-/* The HW config path comes as a char array with no terminator, so it is not read. */
+/* The stand-in device has no hardware configuration, so the HW config path is not read. */
 int pnw_open(uint32_t *handle, const uint8_t *mac, const void *hwconf_path)
 {
     (void)mac;
