@@ -10,7 +10,7 @@ namespace HarvesterCore
 
         public DummyDataGenerator(string name, int id, int numbuffers) : base(name, id) 
         {
-            rand = new Random();
+            rand = Random.Shared;
 
             for(int i = 0; i < numbuffers; i++) 
             {
