@@ -72,7 +72,7 @@ namespace Tests
                 Assert.Contains("Got response: Data seems to be 1 with confidence 0.5", log.Lines);
 
                 log = new ListLogger();
-                EvaluateModel.Function1.Run("{\"body\":{\"data\":[\"{\\\"data\\\": [7]}\"]}}", log);
+                EvaluateModel.EvaluateRawData.Run("{\"body\":{\"data\":[\"{\\\"data\\\": [7]}\"]}}", log);
                 Assert.Equal("{\"data\": [7]}", model.Requests.Take());
                 Assert.Contains("Got response: {\"label\": \"1\", \"confidence\": 0.5}", log.Lines);
             }

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace EvaluateModel
 {
-    public static class Function1
+    public static class EvaluateRawData
     {
         [FunctionName("EvaluateModel")]
         public static void Run([EventHubTrigger("reducedmoments", Connection = "AzFunEvaluateModel")]string message, ILogger log)
