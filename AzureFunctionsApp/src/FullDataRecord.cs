@@ -18,12 +18,12 @@ namespace AzureFunctionsApp
 
         public string Origin { get; }
 
-        public FullDataRecord(List<double> reducedMoments, DateTime dt, string origin)
+        public FullDataRecord(List<double> fullMoments, DateTime dt, string origin)
         {
             PartitionKey = "kmeans-model";
             RowKey = Guid.NewGuid().ToString();
             Timestamp = DateTime.SpecifyKind(dt, DateTimeKind.Utc);
-            string moments = string.Join(", ", reducedMoments);
+            string moments = string.Join(", ", fullMoments);
             FullMoments = $"[{moments}]";
             Origin = origin;
         }

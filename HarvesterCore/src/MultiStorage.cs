@@ -62,8 +62,8 @@ namespace HarvesterCore
                 if (!OutputDataReady()) throw new HarvesterStorageOutputNotReadyException();
 
                 var outData = new object[IOmap.Count];
-                var timestampV = DateTime.UtcNow;
-                DataHandlerInfo originv = null;
+                var timestamp = DateTime.UtcNow;
+                DataHandlerInfo origin = null;
                 var outprops = new Dictionary<string, string>();
 
                 var outputCnt = 0;
@@ -77,8 +77,8 @@ namespace HarvesterCore
                     outData[outputCnt] = msg.Value;
                     if (i == primarySourceInput)
                     {
-                        timestampV = msg.Timestamp;
-                        originv = msg.Origin;
+                        timestamp = msg.Timestamp;
+                        origin = msg.Origin;
                     }
 
                     // Property keys must be distinct across the group's messages; Dictionary.Add
@@ -88,7 +88,7 @@ namespace HarvesterCore
                     outputCnt += 1;
                 }
 
-                var output = new StorageRecord(timestampV, originv, outData, names, outprops);
+                var output = new StorageRecord(timestamp, origin, outData, names, outprops);
                 return output;
             }
         }
@@ -108,11 +108,11 @@ namespace HarvesterCore
         /// </summary>
         public void CreateInputGroup(int[] inputs, int groupNum, int timestampSourceInput)
         {
-            var changeoutput = new SinkModule[inputs.Length];
+            var groupInputs = new SinkModule[inputs.Length];
 
             for (int i = 0; i < inputs.Length; i++)
             {
-                changeoutput[i] = GetInput(inputs[i]);
+                groupInputs[i] = GetInput(inputs[i]);
             }
 
             var names = new string[inputs.Length];
@@ -125,7 +125,7 @@ namespace HarvesterCore
                 cnt++;
             }
             
-            var cur = new InputGroup(changeoutput, names, timestampSourceInput);
+            var cur = new InputGroup(groupInputs, names, timestampSourceInput);
             inputGroup.Add(cur);
         }
 

@@ -21,9 +21,9 @@ namespace RobotDiagnosticsModule
             DataMessage data = GetDataFromInput(0);
             RobotOperation<double> op = data.Value;
 
-            foreach( var serieser in op )
+            foreach( var namedSeries in op )
             {
-                var series = serieser.Value;
+                var series = namedSeries.Value;
                 var std = series.StdDev();
                 statistics.Add( series.Mean() );
                 statistics.Add( std * std );
