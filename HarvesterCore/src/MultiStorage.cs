@@ -88,8 +88,7 @@ namespace HarvesterCore
                     outputCnt += 1;
                 }
 
-                var output = new StorageRecord(timestamp, origin, outData, names, outprops);
-                return output;
+                return new StorageRecord(timestamp, origin, outData, names, outprops);
             }
         }
 
@@ -125,8 +124,7 @@ namespace HarvesterCore
                 cnt++;
             }
             
-            var cur = new InputGroup(groupInputs, names, timestampSourceInput);
-            inputGroup.Add(cur);
+            inputGroup.Add(new InputGroup(groupInputs, names, timestampSourceInput));
         }
 
         /// <summary>
@@ -139,8 +137,7 @@ namespace HarvesterCore
             foreach (var grp in inputGroup)
             {
                 if (!grp.OutputDataReady()) continue;
-                var temp = grp.GetData();
-                output.Enqueue(temp);
+                output.Enqueue(grp.GetData());
                 outputready = true;
             }
 

@@ -96,9 +96,7 @@ namespace HarvesterCore
                     outputCount++;
                 }
 
-                var output = new StorageRecord(timestamp, origin, outputData, outputNames, outputProps);
-
-                return output;
+                return new StorageRecord(timestamp, origin, outputData, outputNames, outputProps);
             }
         }
     }

@@ -49,7 +49,7 @@ namespace ProfinetIOCModule
 
             inputPairs = new Dictionary<ProfinetIOCInputPair, SourceModule>();
            
-            pnw_set_alarm_cbk(alarmCallbackDelegate, (uint)1);
+            pnw_set_alarm_cbk(alarmCallbackDelegate, 1);
 
             if (numInstanceInitialized < 1)
             {

@@ -33,7 +33,7 @@ namespace ProfinetIOCModule
                 throw new ProfinetUnknownDataTypeException("Unknown format to convert to");
 
             int outputModId = module.Info.Number;
-            WriteDataToOutput(outputModId, new DataMessage((T)convertedValue, message.Origin, DateTime.Now));
+            WriteDataToOutput(outputModId, new DataMessage(convertedValue, message.Origin, DateTime.Now));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace HarvesterCore
         public CSVWritterStorage(string name, int id, int inputs, int primarySourceInput, string filename, string delim) 
         : base(name, id, primarySourceInput) 
         {
-            this.file = new StreamWriter(Path.Combine(filename));
+            this.file = new StreamWriter(filename);
             this.delim = delim;
 
             for(int i = 0; i < inputs; i++) 
@@ -40,8 +40,8 @@ namespace HarvesterCore
                         s = frame.Timestamp.ToString();
                     }
 
-                    var value = string.Join(delim as string, data);
-                    s = string.Join(delim as string, new object[] { s, value });
+                    var value = string.Join(delim, data);
+                    s = string.Join(delim, new object[] { s, value });
                 }
                 this.file.WriteLine(s);
                 this.file.Flush();

@@ -52,9 +52,7 @@ namespace HarvesterCore
             }
 
             GetDataFromInput(0);
-            var newframe = new DataMessage(avg, first.Origin, timestamp);
-
-            WriteDataToOutput(0, newframe);
+            WriteDataToOutput(0, new DataMessage(avg, first.Origin, timestamp));
         }
 
         private static DateTime GetMeanTimestamp(DateTime a, DateTime b) 
@@ -62,7 +60,6 @@ namespace HarvesterCore
             long diff = a.Subtract(b).Ticks;
             diff = Math.Abs(diff / 2);
 
-            var ts = TimeSpan.FromTicks(diff);
             if (b.CompareTo(a) < 0) 
             {
                 return b.AddTicks(diff);
