@@ -134,7 +134,7 @@ namespace FactoryModule
 			int fullDataLength = 12;
 
 			int lenWithoutDeg = fullDataLength + 2;
-			var filterOut = new ProfinetIOCFilteroutInvalid(name + "-pn-filter-invalid", 2, fullDataLength + 2);
+			var filterOut = new ProfinetIOCFilteroutInvalid(name + "-pn-filter-invalid", 2, lenWithoutDeg);
 			var int8Conv = new ProfinetIOCIntegerConversionProcessor<byte>(name + "-pn-to-int8", 3, 2);
 			var int32Conv = new ProfinetIOCIntegerConversionProcessor<int>(name + "-pn-to-int32", 4, fullDataLength);
 			var unchangedFilter = new RobotChangedDataProcessor(name + "-filter-unchanged", 6, lenWithoutDeg, 2 * 13);
@@ -143,7 +143,7 @@ namespace FactoryModule
 			var statisticalMoments = new StatisticalMomentsCalculator(name + "-statistical-moments", 9);
 
 			pngen.RegisterSuccessor(filterOut)
-				 .RegisterSourceSinkRange(inputOffset, 0, fullDataLength + 2);
+				 .RegisterSourceSinkRange(inputOffset, 0, lenWithoutDeg);
 
 			filterOut.RegisterSuccessor(int8Conv)
 					 .RegisterSourceSinkRange(0, 0, 2);
